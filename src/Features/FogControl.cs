@@ -22,6 +22,11 @@ public class FogControl : MonoBehaviour
     private float weatherOrigPath = -1f;
     private Color indoorOrigAlbedo, weatherOrigAlbedo;
     private LocalVolumetricFog indoorRef, weatherRef;
+    /// <summary>
+    /// Set when mode 1 hid the object, so that leaving it brings the object back.
+    /// </summary>
+    private static bool indoorHidden, weatherHidden;
+    private bool weatherCustom;
     private float t;
     private readonly List<Behaviour> hiddenFog = new();
     private readonly List<Renderer> hiddenParticles = new();
@@ -115,9 +120,10 @@ public class FogControl : MonoBehaviour
         if (indoorRef != f) { indoorRef = f; indoorOrigPath = f.parameters.meanFreePath; indoorOrigAlbedo = f.parameters.albedo; }
 
         int mode = Cfg.ClearView.Value ? 1 : Cfg.InteriorFogMode.Value;
-        // Mode 2 forces the object on. Other modes besides 1 leave its active state as it was.
-        if (mode == 1) { if (f.gameObject.activeSelf) f.gameObject.SetActive(false); }
-        else if (mode == 2) { if (!f.gameObject.activeSelf) f.gameObject.SetActive(true); }
+        // Mode 2 forces the object on, and leaving mode 1 brings back what it hid. Otherwise its
+        // active state is left as it was.
+        if (mode == 1) { if (f.gameObject.activeSelf) { f.gameObject.SetActive(false); indoorHidden = true; } }
+        else if (mode == 2 || indoorHidden) { if (!f.gameObject.activeSelf) f.gameObject.SetActive(true); indoorHidden = false; }
         if (mode == 1) return;
 
         var p = f.parameters;
@@ -139,12 +145,17 @@ public class FogControl : MonoBehaviour
         if (weatherRef != f || weatherOrigPath < 0f) { weatherRef = f; weatherOrigPath = p.meanFreePath; weatherOrigAlbedo = p.albedo; }
 
         int mode = Cfg.ClearView.Value ? 1 : Cfg.WeatherFogMode.Value;
+        // Without custom density the game's value is captured, once the captured one is back in
+        // place after custom density is left.
         if (!Cfg.WeatherFogCustomDensity.Value)
         {
+            if (weatherCustom) p.meanFreePath = weatherOrigPath;
             weatherOrigPath = p.meanFreePath;
         }
         // Mode 1 hides the object and leaves its parameters untouched.
-        if (mode == 1) { if (f.gameObject.activeSelf) f.gameObject.SetActive(false); return; }
+        if (mode == 1) { if (f.gameObject.activeSelf) { f.gameObject.SetActive(false); weatherHidden = true; } return; }
+        if (weatherHidden) { f.gameObject.SetActive(true); weatherHidden = false; }
+        weatherCustom = Cfg.WeatherFogCustomDensity.Value;
         // Without custom density, the current parameters are written back unchanged.
         if (Cfg.WeatherFogCustomDensity.Value) p.meanFreePath = Cfg.WeatherFogThinness.Value;
         f.parameters = p;
@@ -176,6 +187,7 @@ public class FogControl : MonoBehaviour
             // tick.
             if (Cfg.ClearView.Value || Cfg.InteriorFogMode.Value == 1)
             {
+                indoorHidden = __instance.indoorFog.gameObject.activeSelf;
                 __instance.indoorFog.gameObject.SetActive(false);
                 return;
             }

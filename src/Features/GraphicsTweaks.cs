@@ -75,6 +75,13 @@ public static class GraphicsTweaks
             if (original == null)
                 return;
 
+            // swap the target texture on every camera using the original. They are found before
+            // the old scaled texture is destroyed below, while they still point at it.
+            cameras.Clear();
+            foreach (var cam in Object.FindObjectsOfType<Camera>(true))
+                if (cam.targetTexture == original || (scaled != null && cam.targetTexture == scaled))
+                    cameras.Add(cam);
+
             float scale = Cfg.ResolutionScale.Value;
             RenderTexture target;
             if (Mathf.Approximately(scale, 1f))
@@ -101,11 +108,6 @@ public static class GraphicsTweaks
                 target = scaled;
             }
 
-            // swap the target texture on every camera using the original
-            cameras.Clear();
-            foreach (var cam in Object.FindObjectsOfType<Camera>(true))
-                if (cam.targetTexture == original || (scaled != null && cam.targetTexture == scaled))
-                    cameras.Add(cam);
             foreach (var cam in cameras)
             {
                 cam.targetTexture = target;

@@ -72,9 +72,9 @@ public static class SellCommands
                 __result = Node("Sell request cancelled.\n\n");
                 return false;
             }
-            // Returning true lets the game still run the other command.
+            // Any other command cancels the pending sale and then runs: a sell command below,
+            // anything else in the game.
             pending = null; // any other command cancels the pending sale
-            return true;
         }
 
         if (!words[0].Equals("sell", StringComparison.OrdinalIgnoreCase))
