@@ -15,8 +15,7 @@ namespace BepInEx
     {
         public string GUID { get; }
         public string Name { get; }
-        public string Version { get; }
-        public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; this.Version = Version; }
+        public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -28,7 +27,6 @@ namespace BepInEx
 
     public class PluginInfo
     {
-        public BepInPlugin Metadata { get; internal set; }
         public BaseUnityPlugin Instance { get; internal set; }
     }
 
@@ -62,7 +60,7 @@ namespace BepInEx.Bootstrap
                 manager = new GameObject("BepInEx_Manager");
                 UnityEngine.Object.DontDestroyOnLoad(manager);
             }
-            var info = PluginInfos[type.GetCustomAttribute<BepInPlugin>().GUID] = new PluginInfo { Metadata = type.GetCustomAttribute<BepInPlugin>() };
+            var info = PluginInfos[type.GetCustomAttribute<BepInPlugin>().GUID] = new PluginInfo();
             return info.Instance = (BaseUnityPlugin)manager.AddComponent(type);
         }
     }

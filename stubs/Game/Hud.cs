@@ -45,20 +45,12 @@ public class HUDManager : MonoBehaviour
 public class ShipBuildModeManager : MonoBehaviour
 {
     public static ShipBuildModeManager Instance;
-    public bool InBuildMode;
     private void Awake() => Instance = this;
 
-    public void CreateGhostObjectAndHighlight()
-    {
-        InBuildMode = true;
+    public void CreateGhostObjectAndHighlight() =>
         HUDManager.Instance.buildModeControlTip.text = "Confirm: [V] | Rotate: [R] | Store: [X]";
-    }
 
-    public void CancelBuildMode(bool cancelBeforePlacement = true)
-    {
-        InBuildMode = false;
-        HUDManager.Instance.buildModeControlTip.text = "";
-    }
+    public void CancelBuildMode(bool cancelBeforePlacement = true) => HUDManager.Instance.buildModeControlTip.text = "";
 }
 
 public class IngamePlayerSettings : MonoBehaviour

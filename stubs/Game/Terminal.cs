@@ -16,7 +16,6 @@ public class Terminal : MonoBehaviour
 {
     public TextMeshProUGUI screenText;
     public int textAdded, groupCredits;
-    public TerminalNode currentNode;
 
     // The player types a line and presses Enter. The first line takes the player into the
     // terminal.
@@ -30,8 +29,8 @@ public class Terminal : MonoBehaviour
         }
         screenText.text += line;
         textAdded = line.Length;
-        currentNode = ParsePlayerSentence();
-        screenText.text = currentNode.clearPreviousText ? currentNode.displayText : screenText.text + currentNode.displayText;
+        var node = ParsePlayerSentence();
+        screenText.text = node.clearPreviousText ? node.displayText : screenText.text + node.displayText;
     }
 
     // The game's own parser; the stand-in knows no command of the game's.
