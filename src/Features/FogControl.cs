@@ -145,8 +145,8 @@ public class FogControl : MonoBehaviour
         if (weatherRef != f || weatherOrigPath < 0f) { weatherRef = f; weatherOrigPath = p.meanFreePath; weatherOrigAlbedo = p.albedo; }
 
         int mode = Cfg.ClearView.Value ? 1 : Cfg.WeatherFogMode.Value;
-        // Without custom density the game's value is captured, once the captured one is back in
-        // place after custom density is left.
+        // Without custom density the game's current value is captured. Right after custom density
+        // is left, the captured value is put back first.
         if (!Cfg.WeatherFogCustomDensity.Value)
         {
             if (weatherCustom) p.meanFreePath = weatherOrigPath;
