@@ -8,7 +8,6 @@ using LethalValrorenQOL.Lobby;
 using LethalValrorenQOL.UI;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using UnityEngine.Rendering;
 using UnityEngine.Rendering.HighDefinition;
 using Xunit;
 using static LethalValrorenClient.Tests.Play;
@@ -127,18 +126,20 @@ public class JobTests
         Land();
         Press(Key.F12);
         Gui("Visuals");
-        foreach (var label in new[] { "Disable outline pass", "Disable main post-processing volume", "Hide helmet visor", "Hide HUD" })
+        var switches = new[] { "Disable outline pass", "Disable main post-processing volume", "Hide helmet visor", "Hide HUD" };
+        var parts = new[] { "VolumeMain", "PlayerHUDHelmetModel", "Inventory", "ProfitQuota" };
+        foreach (var label in switches)
             Gui(label);
         Frames(60);
         var outline = Object.FindObjectOfType<CustomPassVolume>().customPasses[0];
         Assert.False(outline.enabled);
-        Assert.All(new[] { "VolumeMain", "PlayerHUDHelmetModel", "Inventory", "ProfitQuota" }, n => Assert.Null(GameObject.Find(n)));
+        Assert.All(parts, n => Assert.Null(GameObject.Find(n)));
 
-        foreach (var label in new[] { "Disable outline pass", "Disable main post-processing volume", "Hide helmet visor", "Hide HUD" })
+        foreach (var label in switches)
             Gui(label);
         Frames(60);
         Assert.True(outline.enabled);
-        Assert.All(new[] { "VolumeMain", "PlayerHUDHelmetModel", "Inventory", "ProfitQuota" }, n => Assert.NotNull(GameObject.Find(n)));
+        Assert.All(parts, n => Assert.NotNull(GameObject.Find(n)));
     }
 
     [Fact]
@@ -170,7 +171,7 @@ public class JobTests
         Gui("Fog");
         Gui("CLEAR VIEW");
         Frames(60);
-        var fog = Object.FindObjectsOfType<Volume>().Select(v => { v.sharedProfile.TryGet<Fog>(out var f); return f; }).ToArray();
+        var fog = GlobalFog();
         var effect = TimeOfDay.Instance.effects[0].effectObject;
         Assert.Equal(new[] { false, true }, fog.Select(f => f.enabled.value));
         Assert.False(RoundManager.Instance.indoorFog.gameObject.activeSelf || TimeOfDay.Instance.foggyWeather.gameObject.activeSelf);

@@ -6,6 +6,8 @@ using LethalValrorenQOL;
 using LethalValrorenQOL.UI;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.HighDefinition;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -31,6 +33,10 @@ public static class Play
         ShipTerminal.QuitTerminal();
         return GameNetworkManager.Instance.localPlayerController;
     }
+
+    // The Fog of each global volume: the main volume, then the status volume.
+    public static Fog[] GlobalFog() =>
+        Object.FindObjectsOfType<Volume>().Select(v => { v.sharedProfile.TryGet<Fog>(out var f); return f; }).ToArray();
 
     public static Terminal ShipTerminal => Object.FindObjectOfType<Terminal>();
     public static string Tip(int line) => HUDManager.Instance.controlTipLines[line].text;

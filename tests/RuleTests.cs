@@ -6,8 +6,6 @@ using LethalValrorenQOL;
 using LethalValrorenQOL.Features;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using UnityEngine.Rendering;
-using UnityEngine.Rendering.HighDefinition;
 using Xunit;
 using static LethalValrorenClient.Tests.Play;
 
@@ -139,7 +137,7 @@ public class RuleTests
     public void FogModesRestoreWhatTheyChangedWhenLeft()
     {
         Land();
-        var fog = Object.FindObjectsOfType<Volume>().Select(v => { v.sharedProfile.TryGet<Fog>(out var f); return f; }).ToArray();
+        var fog = GlobalFog();
         var indoor = RoundManager.Instance.indoorFog;
         var weather = TimeOfDay.Instance.foggyWeather;
         var (indoorPath, indoorColour, weatherPath) = (indoor.parameters.meanFreePath, indoor.parameters.albedo, weather.parameters.meanFreePath);
