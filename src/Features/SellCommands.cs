@@ -72,8 +72,7 @@ public static class SellCommands
                 __result = Node("Sell request cancelled.\n\n");
                 return false;
             }
-            // Any other command cancels the pending sale and then runs: a sell command below,
-            // anything else in the game.
+            // The command then runs: a sell command below, anything else in the game's parser.
             pending = null; // any other command cancels the pending sale
         }
 
