@@ -140,10 +140,10 @@ public class Plugin : BaseUnityPlugin
     /// <summary>
     /// The null-conditional makes a call before Awake a no-op instead of an exception.
     /// </summary>
-    public static void Instance_SaveConfig() => Instance?.Config.Save();
+    public static void SaveConfig() => Instance?.Config.Save();
 
     /// <summary>
-    /// Instance stays null until Awake runs, so Instance_SaveConfig does nothing if it is called
+    /// Instance stays null until Awake runs, so SaveConfig does nothing if it is called
     /// before this plugin has loaded.
     /// </summary>
     void Awake()

@@ -81,7 +81,7 @@ namespace LethalValrorenQOL.UI
                     Cursor.lockState = prevLock;
                 }
                 // Changes apply live while open but are only written to disk here, on close.
-                Plugin.Instance_SaveConfig();
+                Plugin.SaveConfig();
             }
         }
 
