@@ -149,7 +149,7 @@ namespace LethalValrorenQOL.UI
             GUILayout.BeginHorizontal();
             GUILayout.Label("LethalValrorenClient", title);
             GUILayout.FlexibleSpace();
-            GUILayout.Label("v2.5.1   " + KeyInput.Pretty(Cfg.KeyMenu.Value) + " to close", hint, GUILayout.Width(140));
+            GUILayout.Label("v" + Plugin.VERSION + "   " + KeyInput.Pretty(Cfg.KeyMenu.Value) + " to close", hint, GUILayout.Width(140));
             GUILayout.EndHorizontal();
             GUILayout.Space(6);
 
