@@ -32,25 +32,25 @@ public class SlotHotkeys : MonoBehaviour
 
     private static void Select(int target)
     {
-        var instance = GameNetworkManager.Instance?.localPlayerController;
-        if (instance == null || target < 0 || target >= instance.ItemSlots.Length)
+        var player = GameNetworkManager.Instance?.localPlayerController;
+        if (player == null || target < 0 || target >= player.ItemSlots.Length)
             return;
         // Only the owning, player-controlled local object may switch, and on the server only the
         // host's own player. Test players skip this check.
-        if ((!instance.IsOwner || !instance.isPlayerControlled || (instance.IsServer && !instance.isHostPlayerObject)) && !instance.isTestingPlayer)
+        if ((!player.IsOwner || !player.isPlayerControlled || (player.IsServer && !player.isHostPlayerObject)) && !player.isTestingPlayer)
             return;
         // Enforces a 0.3 s cooldown between switches.
-        if ((float)TimeSinceSwitchingSlots.GetValue(instance) < 0.3f)
+        if ((float)TimeSinceSwitchingSlots.GetValue(player) < 0.3f)
             return;
-        if (instance.isGrabbingObjectAnimation || instance.quickMenuManager.isMenuOpen || instance.inSpecialInteractAnimation
-            || (bool)ThrowingObject.GetValue(instance) || instance.isTypingChat || instance.twoHanded || instance.activatingItem || instance.inTerminalMenu)
+        if (player.isGrabbingObjectAnimation || player.quickMenuManager.isMenuOpen || player.inSpecialInteractAnimation
+            || (bool)ThrowingObject.GetValue(player) || player.isTypingChat || player.twoHanded || player.activatingItem || player.inTerminalMenu)
             return;
-        if (instance.jetpackControls || instance.disablingJetpackControls)
-            if (instance.currentlyHeldObjectServer != null && instance.currentlyHeldObjectServer.itemProperties.itemId == 13)
+        if (player.jetpackControls || player.disablingJetpackControls)
+            if (player.currentlyHeldObjectServer != null && player.currentlyHeldObjectServer.itemProperties.itemId == 13)
                 return;
 
-        int cur = instance.currentItemSlot;
-        int num = instance.ItemSlots.Length;
+        int cur = player.currentItemSlot;
+        int num = player.ItemSlots.Length;
         if (cur == target)
             return;
         // C# % keeps the sign, so num is added back before the second %. With 4 slots, going from
@@ -61,16 +61,16 @@ public class SlotHotkeys : MonoBehaviour
         int steps = goForward ? forward : back;
 
         ShipBuildModeManager.Instance.CancelBuildMode(true);
-        instance.playerBodyAnimator.SetBool("GrabValidated", false);
+        player.playerBodyAnimator.SetBool("GrabValidated", false);
         // The local switch is applied directly. Each RPC moves the server one slot, so steps calls
         // reach the same target.
-        SwitchToItemSlot.Invoke(instance, new object[] { target, null });
+        SwitchToItemSlot.Invoke(player, new object[] { target, null });
         for (int i = 0; i < steps; i++)
-            SwitchItemSlotsServerRpc.Invoke(instance, new object[] { goForward });
-        if (instance.currentlyHeldObjectServer != null)
-            instance.currentlyHeldObjectServer.gameObject.GetComponent<AudioSource>()
-                .PlayOneShot(instance.currentlyHeldObjectServer.itemProperties.grabSFX, 0.6f);
+            SwitchItemSlotsServerRpc.Invoke(player, new object[] { goForward });
+        if (player.currentlyHeldObjectServer != null)
+            player.currentlyHeldObjectServer.gameObject.GetComponent<AudioSource>()
+                .PlayOneShot(player.currentlyHeldObjectServer.itemProperties.grabSFX, 0.6f);
         // Restarts the cooldown checked above.
-        TimeSinceSwitchingSlots.SetValue(instance, 0f);
+        TimeSinceSwitchingSlots.SetValue(player, 0f);
     }
 }
