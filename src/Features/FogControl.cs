@@ -84,10 +84,10 @@ public class FogControl : MonoBehaviour
         {
             if (!vol.isGlobal || vol.sharedProfile == null) continue;
             string name = vol.sharedProfile.name ?? "";
-            bool hook = false;
+            bool status = false;
             foreach (var s in StatusProfiles)
-                if (name.IndexOf(s, StringComparison.OrdinalIgnoreCase) >= 0) { hook = true; break; }
-            if (hook) continue;
+                if (name.IndexOf(s, StringComparison.OrdinalIgnoreCase) >= 0) { status = true; break; }
+            if (status) continue;
             if (!vol.sharedProfile.TryGet<Fog>(out var fog)) continue;
 
             if (!ambientOrig.TryGetValue(fog, out var o))
