@@ -11,7 +11,7 @@ using static LethalValrorenClient.Tests.Play;
 
 namespace LethalValrorenClient.Tests;
 
-// The rules that the jobs rest on, with their branches and error answers.
+// The rules that the features rest on, with their branches and error answers.
 public class RuleTests
 {
     private static readonly List<bool> slotRpcs = new();

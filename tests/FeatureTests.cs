@@ -14,8 +14,8 @@ using static LethalValrorenClient.Tests.Play;
 
 namespace LethalValrorenClient.Tests;
 
-// One test for each job, run from the plugin's own load as the player would run it.
-public class JobTests
+// One test for each feature, run from the plugin's own load as the player would run it.
+public class FeatureTests
 {
     private static readonly string ConfigPath = Path.Combine("BepInEx", "config", Plugin.GUID + ".cfg");
 
